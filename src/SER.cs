@@ -44,7 +44,7 @@ namespace EXIFLOG
       if (new FileInfo(filename).Length < 178)
         return false;
 
-      using (var reader = new BinaryReader(new FileStream(filename, FileMode.Open), Encoding.ASCII))
+      using (var reader = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read), Encoding.ASCII))
       {
         var sig = reader.ReadChars(14);
         if (new string(sig) != "LUCAM-RECORDER")

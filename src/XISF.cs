@@ -20,7 +20,7 @@ namespace EXIFLOG
       // All outputs start empty, so a missing element shows up as "".
       imagetype = offset = gain = readoutm = temp= iso = exposure = colorFormat = camera = bits = depth = height = width = "";
 
-      using (var reader = new BinaryReader(new FileStream(filename, FileMode.Open), Encoding.ASCII))
+      using (var reader = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read), Encoding.ASCII))
       {
 
         // The layout is an 8-byte signature, a UInt32 header length, 4 reserved bytes, then the
@@ -148,7 +148,7 @@ namespace EXIFLOG
 
     public static string Dump(string filename)
     {
-      using (var reader = new BinaryReader(new FileStream(filename, FileMode.Open), Encoding.ASCII))
+      using (var reader = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read), Encoding.ASCII))
       {
 
         var sig = new string(reader.ReadChars(8));

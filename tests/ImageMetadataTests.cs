@@ -112,6 +112,15 @@ namespace EXIFLOG
       string bare = TestFiles.Xisf("bare.xisf", "<xisf><Property id=\"Instrument:Camera:Name\" type=\"String\">ASI2600MC</Property></xisf>");
       Assert.Equal("ASI2600MC", XISF.Description(bare));
       Assert.Equal("", XISF.Description(TestFiles.Jupiter));
+
+      // Header files are only read, so one that is open elsewhere for reading still decodes.
+      using (File.Open(TestFiles.Jupiter, FileMode.Open, FileAccess.Read, FileShare.Read))
+      using (File.Open(TestFiles.Dark, FileMode.Open, FileAccess.Read, FileShare.Read))
+      {
+        Assert.Equal(TestFiles.JupiterDescription, SER.Description(TestFiles.Jupiter));
+        Assert.Equal(TestFiles.DarkDescription, XISF.Description(TestFiles.Dark));
+        Assert.EndsWith("</xisf>", XISF.Dump(TestFiles.Dark));
+      }
     }
   }
 }
