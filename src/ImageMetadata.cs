@@ -179,9 +179,9 @@ namespace EXIFLOG
         result.Append(" f/" + this["F Number"]);
       }
       if (ContainsKey("Video Frame Count"))
-        result.Append(this["Video Frame Count"].PadLeft(1) + " frames");
+        result.Append(" " + this["Video Frame Count"].PadLeft(1) + " frames");
       if (ContainsKey("Frame Rate"))
-        result.Append(this["Frame Rate"].PadLeft(1) + " fps");
+        result.Append(" " + this["Frame Rate"].PadLeft(1) + " fps");
 
       string cod = "";
       if (ContainsKey("Video Codec"))

@@ -93,8 +93,10 @@ namespace EXIFLOG
       metadata["F Number"] = "5.6";
       metadata["Camera Model Name"] = "Nikon D850";
       metadata["Long Exposure Noise Reduction 2"] = "Off";
+      metadata["Video Frame Count"] = "250";
+      metadata["Frame Rate"] = "25";
       metadata.Remove("GPS Longitude");
-      Assert.EndsWith("      30s Nikon D850 50.0mm f/5.6 ISO:800 EFCS:On", metadata.ToString(false));
+      Assert.EndsWith("      30s Nikon D850 50.0mm f/5.6 250 frames 25 fps ISO:800 EFCS:On", metadata.ToString(false));
     }
 
     [Fact]
