@@ -64,7 +64,6 @@ namespace EXIFLOG
     [Fact]
     public void NoExiftoolInCurrentFolderThrows()
     {
-      string current = Environment.CurrentDirectory;
       Environment.CurrentDirectory = TestFiles.Folder;
       try
       {
@@ -73,7 +72,7 @@ namespace EXIFLOG
       }
       finally
       {
-        Environment.CurrentDirectory = current;
+        Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
       }
     }
 
