@@ -12,11 +12,6 @@ namespace EXIFLOG
       return new ImageMetadataList(new[] { TestFiles.M31, TestFiles.Jupiter, TestFiles.Dark });
     }
 
-    static string Line(string key, string value)
-    {
-      return key.PadLeft(40) + " : " + value;
-    }
-
     [Fact]
     public void SummaryCarriesEachHeaderDescription()
     {
@@ -40,12 +35,12 @@ namespace EXIFLOG
       var records = Collect();
 
       var fits = records[0].ToSelectedStrings();
-      Assert.Equal(Line("File Name", "m31.fits"), fits[0]);
-      Assert.Contains(Line("Bitpix", "16"), fits);
-      Assert.Contains(Line("Naxis 1", "4"), fits);
+      Assert.Equal(TestFiles.Line("File Name", "m31.fits"), fits[0]);
+      Assert.Contains(TestFiles.Line("Bitpix", "16"), fits);
+      Assert.Contains(TestFiles.Line("Naxis 1", "4"), fits);
       Assert.DoesNotContain(fits, l => l.Contains("Header data"));
-      Assert.Equal(Line("Header data", TestFiles.JupiterDescription), records[1].ToSelectedStrings().Last());
-      Assert.Equal(Line("Header data", TestFiles.DarkDescription), records[2].ToSelectedStrings().Last());
+      Assert.Equal(TestFiles.Line("Header data", TestFiles.JupiterDescription), records[1].ToSelectedStrings().Last());
+      Assert.Equal(TestFiles.Line("Header data", TestFiles.DarkDescription), records[2].ToSelectedStrings().Last());
     }
 
     [Fact]
@@ -53,9 +48,9 @@ namespace EXIFLOG
     {
       var all = Collect()[2].ToAllStrings();
 
-      Assert.Contains(Line("Directory", TestFiles.Folder), all);
+      Assert.Contains(TestFiles.Line("Directory", TestFiles.Folder), all);
       Assert.DoesNotContain(all, l => l.Contains("Unknown file type"));
-      int first = all.IndexOf(Line("Header data", "<?xml version=\"1.0\"?>"));
+      int first = all.IndexOf(TestFiles.Line("Header data", "<?xml version=\"1.0\"?>"));
       Assert.True(first > 0);
       Assert.Equal(new string(' ', 43) + "<xisf version=\"1.0\">", all[first + 1]);
       Assert.Equal(new string(' ', 43) + "</xisf>", all.Last());

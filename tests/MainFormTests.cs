@@ -24,9 +24,9 @@ namespace EXIFLOG
 
         form.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<ComboBox>().Single().SelectedIndex = 1;
         lines = Log(form).Lines;
-        Assert.Contains("Bitpix".PadLeft(40) + " : 16", lines);
-        Assert.Contains("Header data".PadLeft(40) + " : " + TestFiles.JupiterDescription, lines);
-        Assert.Equal("", lines[System.Array.IndexOf(lines, "File Name".PadLeft(40) + " : jupiter.ser") - 1]);
+        Assert.Contains(TestFiles.Line("Bitpix", "16"), lines);
+        Assert.Contains(TestFiles.Line("Header data", TestFiles.JupiterDescription), lines);
+        Assert.Equal("", lines[System.Array.IndexOf(lines, TestFiles.Line("File Name", "jupiter.ser")) - 1]);
       }
     }
 

@@ -48,6 +48,11 @@ namespace EXIFLOG
       return Write(name, stream.ToArray());
     }
 
+    public static string Line(string key, string value)
+    {
+      return key.PadLeft(40) + " : " + value;
+    }
+
     public static string Write(string name, byte[] data)
     {
       string path = Path.Combine(Folder, name);
