@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -107,9 +108,9 @@ namespace EXIFLOG
       {
         string s = m.Groups[1].Value;
         // Numeric values are normalised to at most four decimals: "3.000000E+01" becomes "30".
-        if (double.TryParse(s, out var d)) // canonical floating point
+        if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)) // canonical floating point
         {
-          s = d.ToString("0.####");
+          s = d.ToString("0.####", CultureInfo.InvariantCulture);
         }
         return s;
       }

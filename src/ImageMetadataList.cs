@@ -9,10 +9,11 @@ namespace EXIFLOG
     internal class ImageMetadataList : List<ImageMetadata>
     {
         List<string> CapturedOutput;
+        static readonly string ExifTool = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "exiftool.exe");
 
         public ImageMetadataList(IEnumerable<string> filenames)
         {
-            if (!File.Exists("exiftool.exe"))
+            if (!File.Exists(ExifTool))
                 throw new ApplicationException("EXIFLOG requires a copy of exiftool.exe (with that name) in the same folder as EXIFLOG.exe.");
 
             string tempFileName = Path.GetTempFileName();
@@ -32,20 +33,22 @@ namespace EXIFLOG
         {
             CapturedOutput = new List<string>();
 
-            var psi = new ProcessStartInfo("exiftool.exe", "-q -t -@ \"" + argFileName + "\"");
+            var psi = new ProcessStartInfo(ExifTool, "-q -t -@ \"" + argFileName + "\"");
             psi.CreateNoWindow = true;
             psi.RedirectStandardOutput = true;
             psi.RedirectStandardError = true;
             psi.UseShellExecute = false;
 
-            var process = new Process() { StartInfo = psi };
-            process.OutputDataReceived += new DataReceivedEventHandler(OutputHandler);
-            process.ErrorDataReceived += new DataReceivedEventHandler(OutputHandler);
+            using (var process = new Process() { StartInfo = psi })
+            {
+                process.OutputDataReceived += new DataReceivedEventHandler(OutputHandler);
+                process.ErrorDataReceived += new DataReceivedEventHandler(OutputHandler);
 
-            process.Start();
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
-            process.WaitForExit();
+                process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                process.WaitForExit();
+            }
         }
 
         private void OutputHandler(object sendingProcess, DataReceivedEventArgs outLine)

@@ -9,11 +9,11 @@ namespace EXIFLOG
   public static class MetadataCollector
   {
     private static List<string> CapturedOutput;
+    private static readonly string ExifTool = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "exiftool.exe");
     public static List<ImageMetadata> Run(IEnumerable<string> filenames)
     {
 
-      // The relative name is resolved against the current working directory.
-      if (!File.Exists("exiftool.exe"))
+      if (!File.Exists(ExifTool))
       {
         throw new ApplicationException("EXIFLOG requires a copy of exiftool.exe (with that name) in the same folder as EXIFLOG.exe.");
       }
@@ -41,25 +41,27 @@ namespace EXIFLOG
     {
       CapturedOutput = new List<string>();
       // -t gives tab-separated "name<TAB>value" lines, and -q suppresses progress messages.
-      ProcessStartInfo p = new ProcessStartInfo("exiftool.exe", "-q -t -@ \"" + argFileName + "\"");
+      ProcessStartInfo p = new ProcessStartInfo(ExifTool, "-q -t -@ \"" + argFileName + "\"");
       p.CreateNoWindow = true;
 
       p.RedirectStandardOutput = true;
       p.RedirectStandardError = true;
       p.UseShellExecute = false;
 
-      Process process = new Process { StartInfo = p };
-      process.OutputDataReceived += OutputHandler;
-      // Error output goes into the same list. Lines that do not split into exactly two
-      // tab-separated parts are dropped later.
-      process.ErrorDataReceived += OutputHandler;
+      using (Process process = new Process { StartInfo = p })
+      {
+        process.OutputDataReceived += OutputHandler;
+        // Error output goes into the same list. Lines that do not split into exactly two
+        // tab-separated parts are dropped later.
+        process.ErrorDataReceived += OutputHandler;
 
-      process.Start();
-      process.BeginOutputReadLine();
-      process.BeginErrorReadLine();
-      // The parameterless WaitForExit also waits for the redirected streams to finish, so the list
-      // is complete afterwards.
-      process.WaitForExit();
+        process.Start();
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        // The parameterless WaitForExit also waits for the redirected streams to finish, so the list
+        // is complete afterwards.
+        process.WaitForExit();
+      }
     }
 
 
@@ -67,8 +69,12 @@ namespace EXIFLOG
             DataReceivedEventArgs outLine)
     {
 
-      // Data is null at end of stream. The parser skips null lines.
-      CapturedOutput.Add(outLine.Data);
+      // Data is null at end of stream. The parser skips null lines. Output and error lines arrive
+      // on separate threads, so adds are locked.
+      lock (CapturedOutput)
+      {
+        CapturedOutput.Add(outLine.Data);
+      }
 
     }
 

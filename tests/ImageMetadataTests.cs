@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -57,17 +58,21 @@ namespace EXIFLOG
     }
 
     [Fact]
-    public void NoExiftoolInCurrentFolderThrows()
+    public void ExiftoolIsFoundBesideTheProgramOnly()
     {
+      string exiftool = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "exiftool.exe");
       Environment.CurrentDirectory = TestFiles.Folder;
       try
       {
+        Assert.Equal("m31.fits", new ImageMetadataList(new[] { TestFiles.M31 })[0]["File Name"]);
+        File.Move(exiftool, exiftool + ".away");
         var e = Assert.Throws<ApplicationException>(() => new ImageMetadataList(new[] { TestFiles.M31 }));
         Assert.Equal("EXIFLOG requires a copy of exiftool.exe (with that name) in the same folder as EXIFLOG.exe.", e.Message);
       }
       finally
       {
         Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        if (!File.Exists(exiftool)) File.Move(exiftool + ".away", exiftool);
       }
     }
 
@@ -100,6 +105,16 @@ namespace EXIFLOG
       Assert.Equal("(Nonstandard FITS)", FITS.Description(odd));
       Assert.Equal("Nonstandard or proprietary FITS format.", FITS.Dump(odd));
       Assert.EndsWith("END".PadRight(80) + Environment.NewLine, FITS.Dump(TestFiles.M31));
+      var culture = CultureInfo.CurrentCulture;
+      CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+      try
+      {
+        Assert.Equal(TestFiles.M31Description, FITS.Description(TestFiles.M31));
+      }
+      finally
+      {
+        CultureInfo.CurrentCulture = culture;
+      }
 
       string mono = TestFiles.Ser("mono.ser", 0, 16, "ASCOM=ZWO ASI174MM (ASCOM Camera)");
       Assert.Equal(" 640 x 480  Bits:16    250 frames MONO ZWO ASI174MM", SER.Description(mono));

@@ -8,16 +8,10 @@ using Xunit;
 
 namespace EXIFLOG
 {
-  // Small FITS, SER and XISF files made for the tests, in a temp folder; the current folder
-  // holds exiftool.exe, as the program wants.
+  // Small FITS, SER and XISF files made for the tests, in a temp folder.
   internal static class TestFiles
   {
     public static readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "exiflog-" + Guid.NewGuid())).FullName;
-
-    static TestFiles()
-    {
-      Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-    }
 
     public static string Fits(string name, params string[] cards)
     {
