@@ -108,11 +108,10 @@ namespace EXIFLOG
         result.Append(this["File Name"].PadRight(40));
         result.Append(" ");
       }
-      string dt = "";
       // This throws if the value has fewer than 19 characters. The first 19 are "yyyy:MM:dd
       // HH:mm:ss". Only the colons at positions 4 and 7 become dashes, so the time keeps its
       // colons.
-      dt = this["File Modification Date/Time"].Substring(0, 19);
+      string dt = this["File Modification Date/Time"].Substring(0, 19);
       char[] dtChars = dt.ToCharArray();
       dtChars[7] = '-';
       dtChars[4] = '-';
@@ -143,7 +142,7 @@ namespace EXIFLOG
       if (ContainsKey("Image Size"))
         result.Append(" " + this["Image Size"].Replace("x", " x "));
       if (ContainsKey("Bit Depth"))
-        result.Append(" Bits:" + this["Bit Depth"].ToString());
+        result.Append(" Bits:" + this["Bit Depth"]);
 
       string cam = "";
       if (ContainsKey("Camera Model Name"))
